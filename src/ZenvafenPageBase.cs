@@ -6,7 +6,6 @@ using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Threading;
 using MsBox.Avalonia;
-using MsBox.Avalonia.Enums;
 using Zenvafen.App.Vault.Avalonia.Dialogs;
 using Zenvafen.App.Vault.Client;
 

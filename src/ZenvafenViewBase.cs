@@ -2,13 +2,12 @@ using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Threading;
 using MsBox.Avalonia;
-using MsBox.Avalonia.Enums;
 using Zenvafen.App.Vault.Client;
 using System;
 using System.Diagnostics;
 using System.Threading.Tasks;
 
-namespace Zenvafen.App.Vault.Avalonia;
+namespace Zenvafen.App.Vault.Avalonia.Controls;
 
 /// <summary>
 /// Provides a standardized base class for content views that offer common input and UI utilities.

@@ -1,7 +1,7 @@
 using Avalonia.Controls;
 using Avalonia.Interactivity;
 using System;
-using Zenvafen.App.Vault.Avalonia.Dialog;
+using Zenvafen.App.Vault.Avalonia.Dialogs;
 
 namespace Zenvafen.App.Vault.Avalonia.Controls;
 

@@ -9,9 +9,6 @@ using Avalonia.Styling;
 using Avalonia.Threading;
 
 using MsBox.Avalonia;
-using MsBox.Avalonia.Dto;
-using MsBox.Avalonia.Models;
-using MsBox.Avalonia.Enums;
 
 using Zenvafen.App.Vault.Avalonia;
 

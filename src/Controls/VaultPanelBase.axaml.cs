@@ -5,8 +5,6 @@ using Avalonia.Controls.ApplicationLifetimes;
 using Avalonia.Interactivity;
 using Avalonia.Markup.Xaml;
 
-using MsBox.Avalonia.Dto;
-using MsBox.Avalonia.Models;
 using MsBox.Avalonia;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

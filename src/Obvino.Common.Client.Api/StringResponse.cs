@@ -1,0 +1,6 @@
+namespace Obvino.Common.Client.Api;
+
+public class StringResponse
+{
+    public string Text { get; set; } = string.Empty;
+}
