@@ -50,9 +50,13 @@ namespace Zenvafen.App.Vault.Avalonia.Controls
 
             MessageLabel.Inlines!.Clear();
 
-            foreach (var m in parts)
+            for (var i = 0; i < parts.Length; i++)
             {
-                AddInline(m, path);
+                AddInline(parts[i], path);
+                if (i < parts.Length - 1 && parts[i + 1].Length > 0)
+                {
+                    AddInline(string.Empty, path);
+                }
             }
         }
 
