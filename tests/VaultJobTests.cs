@@ -121,6 +121,7 @@ public class VaultJobTests
 
         Assert.True(app.HomePage.DonePanel.IsVisible);
         Assert.Equal(vault, app.HomePage.DonePanel.Path);
+        Assert.Contains(vault, app.HomePage.DonePanel.MessageLabel.Inlines!.Text);
         Assert.False(Directory.Exists(content));
         Assert.Equal(new[] { "d.txt" }, await OpenedNames(app, vault));
     }

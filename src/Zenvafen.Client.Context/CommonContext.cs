@@ -14,17 +14,17 @@ public class CommonContext
 {
     private static readonly HttpClient Http = new HttpClient();
 
+    private readonly string tunnelServiceUri;
+
+    private readonly IUserInteraction ui;
+
     private CancellationTokenSource? polling;
 
     public CommonContext(string tunnelServiceUri, IUserInteraction ui)
     {
-        TunnelServiceUri = tunnelServiceUri.TrimEnd('/');
-        UI = ui;
+        this.tunnelServiceUri = tunnelServiceUri;
+        this.ui = ui;
     }
-
-    public string TunnelServiceUri { get; }
-
-    public IUserInteraction UI { get; }
 
     public static HttpResponseModel<StringResponse> ErrorStringResponse(string message)
     {
@@ -36,7 +36,7 @@ public class CommonContext
         return new HttpResponseModel<StringResponse> { Data = new StringResponse { Text = text } };
     }
 
-    public static HttpResponseModel<T> ErrorResponse<T>(string message)
+    protected static HttpResponseModel<T> ErrorResponse<T>(string message)
     {
         return new HttpResponseModel<T> { Failed = true, Message = message };
     }
@@ -55,11 +55,11 @@ public class CommonContext
     /// Shows the QR code for the vault, waits for the ZENVAFEN app to answer through the tunnel service,
     /// then asks the user for the Pairing Code that the app shows. Answers the vault key.
     /// </summary>
-    public async Task<HttpResponseModel<byte[]>> RequestKeyAsync(Guid vaultId)
+    protected async Task<HttpResponseModel<byte[]>> RequestKeyAsync(Guid vaultId)
     {
         var sessionId = Guid.NewGuid().ToString("N");
-        var sessionUri = $"{TunnelServiceUri}/sessions/{sessionId}";
-        await UI.ShowQrCodeWindowAsync(sessionId, $"{sessionUri}?vault={vaultId:N}");
+        var sessionUri = $"{tunnelServiceUri}/sessions/{sessionId}";
+        await ui.ShowQrCodeWindowAsync(sessionId, $"{sessionUri}?vault={vaultId:N}");
 
         polling = new CancellationTokenSource();
         KeyAnswer? answer = null;
@@ -83,15 +83,15 @@ public class CommonContext
         }
         catch (HttpRequestException e)
         {
-            return ErrorResponse<byte[]>($"Could not reach the tunnel service {TunnelServiceUri}: {e.Message}");
+            return ErrorResponse<byte[]>($"Could not reach the tunnel service {tunnelServiceUri}: {e.Message}");
         }
         finally
         {
             polling = null;
-            UI.HideQrCodeWindow(sessionId);
+            ui.HideQrCodeWindow(sessionId);
         }
 
-        var input = await UI.GetUserInputAsync("pairing-code");
+        var input = await ui.GetUserInputAsync("pairing-code");
         if (input.IsError())
         {
             return ErrorResponse<byte[]>(input.Message!);
