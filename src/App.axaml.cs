@@ -52,6 +52,10 @@ public partial class App : Application, IUserInteraction
     public async Task Initalize()
     {
         await PrepareContext();
+        if (Context == null)
+        {
+            return;
+        }
         ResetVault();
         var args = Environment.GetCommandLineArgs();
         if (args.Length > 1)
@@ -383,7 +387,7 @@ public partial class App : Application, IUserInteraction
     }
     public void DoneWithFatalError(string message)
     {
-        HomePage.TopDockPanel.IsVisible = false;
+        HomePage.TopMenu.IsVisible = false;
         Done("Fatal Error", message, null, false);
     }
 

@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
@@ -76,6 +77,27 @@ public class VaultErrorTests
         await app.DoProcessCommandLine(lonely);
         Assert.StartsWith("File not found: " + Path.Combine(dir, "lonely.vault"), await ErrorShown(app));
         Assert.True(Directory.Exists(lonely));
+
+        // A root folder that cannot be made stops the start with a fatal error.
+        Directory.CreateDirectory(Path.Combine(dir, "Documents"));
+        File.WriteAllText(Path.Combine(dir, "Documents", "DorsaVik"), "");
+        var (home, config) = (Environment.GetEnvironmentVariable("HOME"), Environment.GetEnvironmentVariable("XDG_CONFIG_HOME"));
+        Environment.SetEnvironmentVariable("HOME", dir);
+        Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", dir);
+        try
+        {
+            app.Context = null!;
+            app.HomePage = new MainWindow();
+            app.HomePage.Show();
+            await Until(() => app.HomePage.DonePanel.IsEffectivelyVisible);
+        }
+        finally
+        {
+            Environment.SetEnvironmentVariable("HOME", home);
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", config);
+        }
+        Assert.Equal("Fatal Error", app.HomePage.DonePanel.TitleHeader.Title);
+        Assert.StartsWith("Cannot continue b/c of the following error: Cannot create folder", app.HomePage.DonePanel.MessageLabel.Text);
     }
 
     [AvaloniaFact]

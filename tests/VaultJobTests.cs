@@ -8,8 +8,10 @@ using Avalonia.Headless.XUnit;
 using Avalonia.Input;
 using Avalonia.Input.Raw;
 using Avalonia.Platform.Storage;
+using Avalonia.Threading;
 using Xunit;
 using Zenvafen.App.Vault.Avalonia.Dialogs;
+using Zenvafen.App.Vault.Avalonia.ViewModels;
 using static Zenvafen.App.Vault.Avalonia.Tests.Harness;
 
 namespace Zenvafen.App.Vault.Avalonia.Tests;
@@ -97,6 +99,9 @@ public class VaultJobTests
         await Until(() => app.HomePage.ExtractedPanel.IsVisible);
         var content = Path.Combine(dir, "test.content");
         Assert.Equal(content, app.HomePage.ExtractedPanel.ContextFolderTextInput.Text);
+        var copy = app.Context.VaultSaveNew(Path.Combine(dir, "copy.vault"));
+        await Pair(app);
+        Assert.True((await copy).IsSuccess());
         File.Delete(Path.Combine(content, "b.txt"));
         File.WriteAllText(Path.Combine(content, "c.txt"), "c");
 
@@ -105,6 +110,7 @@ public class VaultJobTests
         await Until(() => app.HomePage.DonePanel.IsVisible);
         Assert.False(Directory.Exists(content));
         Assert.Equal(new[] { "a.txt", "c.txt" }, await OpenedNames(app, vault));
+        Assert.Equal(new[] { "a.txt", "b.txt" }, await OpenedNames(app, Path.Combine(dir, "copy.vault")));
     }
 
     [AvaloniaFact]
@@ -136,8 +142,12 @@ public class VaultJobTests
         Assert.True(app.HomePage.HomePanel.IsVisible);
 
         Click(app.HomePage, "Test _Progress");
-        await Until(() => app.HomePage.OwnedWindows.OfType<ProgressDialog>().Any());
+        ProgressDialog? dialog = null;
+        await Until(() => (dialog = app.HomePage.OwnedWindows.OfType<ProgressDialog>().FirstOrDefault()) != null);
+        var offUiThread = false;
+        ((ProgressDialogViewModel)dialog!.DataContext!).PropertyChanged += (_, _) => offUiThread |= !Dispatcher.UIThread.CheckAccess();
         Assert.Equal("Processing completed successfully!", await ErrorShown(app));
+        Assert.False(offUiThread);
         Assert.Empty(app.HomePage.OwnedWindows);
     }
 }

@@ -48,6 +48,7 @@ namespace Zenvafen.App.Vault.Avalonia.ViewModels
         public async Task RunAsync(System.Collections.Generic.IList<string> files)
         {
             var progress = new Progress<double>(p => Progress = p);
+            var status = new Progress<string>(s => StatusMessage = s);
 
             try
             {
@@ -57,14 +58,14 @@ namespace Zenvafen.App.Vault.Avalonia.ViewModels
                     {
                         _cts.Token.ThrowIfCancellationRequested();
 
-                        StatusMessage = $"Processing: {System.IO.Path.GetFileName(files[i])}";
+                        ((IProgress<string>)status).Report($"Processing: {System.IO.Path.GetFileName(files[i])}");
                         DoWorkOnFile(files[i]);
 
                         var percent = (i + 1) * 100.0 / files.Count;
                         ((IProgress<double>)progress).Report(percent);
                     }
 
-                    StatusMessage = "Completed!";
+                    ((IProgress<string>)status).Report("Completed!");
                     Result = true;
                 }, _cts.Token);
             }

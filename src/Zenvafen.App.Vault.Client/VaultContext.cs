@@ -63,7 +63,7 @@ public class VaultContext : CommonContext
         using var zip = new ZipArchive(new MemoryStream(VaultWrapper.Archive));
         foreach (var entry in zip.Entries.Where(e => e.Name != ""))
         {
-            VaultHelper.Files[entry.FullName] = entry.FullName;
+            VaultHelper.Files[entry.FullName] = Path.Combine(GetContentFolder(VaultWrapper.File), entry.FullName);
         }
         return SuccessResponse();
     }
