@@ -276,7 +276,7 @@ public partial class App : Application, IUserInteraction
             ShowError(extractResponse.Message);
             return extractResponse;
         }
-        HomePage.ExtractedPanel.ContextFolderTextInput.Text = Context.ContentFolder;
+        HomePage.ExtractedPanel.ContentFolderTextInput.Text = Context.ContentFolder;
         HomePage.ExtractedPanel.IsVisible = true;
         HomePage.VaultPanel.IsVisible = false;
         return Context.SuccessResponse();
@@ -413,7 +413,7 @@ public partial class App : Application, IUserInteraction
             return;
         }
 
-        string contextFolder = result[0].TryGetLocalPath();
-        await DoVaultSaveAndClose(contextFolder);
+        string contentFolder = result[0].TryGetLocalPath();
+        await DoVaultSaveAndClose(contentFolder);
     }
 }

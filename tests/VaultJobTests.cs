@@ -98,7 +98,7 @@ public class VaultJobTests
         Click(app.HomePage.VaultPanel, "Extract into Content Folder");
         await Until(() => app.HomePage.ExtractedPanel.IsVisible);
         var content = Path.Combine(dir, "test.content");
-        Assert.Equal(content, app.HomePage.ExtractedPanel.ContextFolderTextInput.Text);
+        Assert.Equal(content, app.HomePage.ExtractedPanel.ContentFolderTextInput.Text);
         var copy = app.Context.VaultSaveNew(Path.Combine(dir, "copy.vault"));
         await Pair(app);
         Assert.True((await copy).IsSuccess());

@@ -73,20 +73,20 @@ namespace Zenvafen.App.Vault.Avalonia.Controls
             throw new KeyNotFoundException($"Themed resource 'MainTextBrush' for theme {theme} not found.");
         }
 
-        private void AddInline(string m, string path)
+        private void AddInline(string text, string path)
         {
             if (MessageLabel.Inlines!.Count > 0)
             {
                 MessageLabel.Inlines.Add(new LineBreak());
             }
 
-            if (string.IsNullOrEmpty(m))
+            if (string.IsNullOrEmpty(text))
             {
                 MessageLabel.Inlines.Add(new Span{ Foreground = GetMainTextBrush(), Inlines = { new Run(path)} });
             }
             else
             {
-                MessageLabel.Inlines.Add(new Run(m));
+                MessageLabel.Inlines.Add(new Run(text));
             }
         }
 

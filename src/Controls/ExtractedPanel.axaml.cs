@@ -7,7 +7,7 @@ namespace Zenvafen.App.Vault.Avalonia.Controls;
 
 public partial class ExtractedPanel : ZenvafenViewBase
 {
-    public TextBox ContextFolderTextInput => contextFolderTextInput;
+    public TextBox ContentFolderTextInput => contentFolderTextInput;
 
     public ExtractedPanel()
     {
