@@ -49,7 +49,7 @@ public partial class App : Application, IUserInteraction
         base.OnFrameworkInitializationCompleted();
     }
 
-    public async Task Initalize()
+    public async Task InitializeAsync()
     {
         await PrepareContext();
         if (Context == null)

@@ -85,7 +85,7 @@ public partial class MainWindow : ZenvafenScrollPage {
      * Event Handling
      ***********************************************/
     private async void HomePage_Loaded(object? sender, RoutedEventArgs e) {
-        await this.App.Initalize();
+        await this.App.InitializeAsync();
     }
 
     private async void Menu_Test_ProgressDialog_Clicked(object? sender, RoutedEventArgs e) {

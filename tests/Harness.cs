@@ -37,7 +37,7 @@ public static class Harness
         app.Context = null!;
         app.HomePage = new MainWindow();
         app.HomePage.Show();
-        // Initalize opens the test runner's own first argument as a vault file.
+        // InitializeAsync opens the test runner's own first argument as a vault file.
         Assert.StartsWith("File not found", await ErrorShown(app));
         Assert.Equal("Tunnel Service : " + (tunnelServiceUri ?? tunnel), app.HomePage.FindControl<TextBlock>("StatusTextBlock")!.Text);
         return app;
