@@ -28,8 +28,7 @@ public partial class App : Application, IUserInteraction
     {
         get
         {
-            var filepath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "DorsaVik","");
-            return filepath;
+            return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "DorsaVik");
         }
     }
     public VaultContext Context { get; set; }
@@ -227,8 +226,7 @@ public partial class App : Application, IUserInteraction
     {
         if (string.IsNullOrWhiteSpace(vaultFile))
         {
-            var topLevel = HomePage.Window;
-            var provider = topLevel.StorageProvider;
+            var provider = HomePage.Window.StorageProvider;
             // Use the async method directly
             var result = await provider.OpenFilePickerAsync(new FilePickerOpenOptions
             {
@@ -251,9 +249,8 @@ public partial class App : Application, IUserInteraction
             ShowError(vaultWrapperResponse.Message);
             return vaultWrapperResponse;
         }
-        var fileInfo = new FileInfo(vaultFile);
         HomePage.HideAll();
-        HomePage.VaultPanel.HeaderPanel.Subtitle = fileInfo.FullName;
+        HomePage.VaultPanel.HeaderPanel.Subtitle = new FileInfo(vaultFile).FullName;
         HomePage.VaultPanel.InitFileCollectionFromContext();
         HomePage.VaultPanel.IsExpanded = true;
         HomePage.VaultPanel.IsVisible = true;
@@ -340,8 +337,7 @@ public partial class App : Application, IUserInteraction
     public async Task DoVaultSaveNew()
     {
 
-        var topLevel = HomePage.Window;
-        var provider = topLevel.StorageProvider;
+        var provider = HomePage.Window.StorageProvider;
         var options = new FilePickerSaveOptions
         {
             Title = "Select file name to save",
@@ -398,8 +394,7 @@ public partial class App : Application, IUserInteraction
 
     public async Task DoVaultClose()
     {
-        var topLevel = HomePage.Window;
-        var provider = topLevel.StorageProvider;
+        var provider = HomePage.Window.StorageProvider;
 
         // Use the async method directly
         var result = await provider.OpenFolderPickerAsync(new FolderPickerOpenOptions

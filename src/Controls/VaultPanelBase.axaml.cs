@@ -92,9 +92,7 @@ public class VaultPanelBase : ZenvafenViewBase, INotifyPropertyChanged
 
     protected async Task DoRemoveFiles()
     {
-    
-        var name = VaultContentList.SelectedItems;
-        var selected = name?.Cast<string>().ToList();
+        var selected = VaultContentList.SelectedItems?.Cast<string>().ToList();
 
         if (selected == null)
             return;
