@@ -149,11 +149,11 @@ public class VaultContext : CommonContext
             return ErrorResponse<VaultWrapper>($"File not found: {vaultFile}");
         }
         var data = await File.ReadAllBytesAsync(vaultFile);
-        if (data.Length < HeaderSize || !data.AsSpan(0, 4).SequenceEqual(Magic))
+        if (data.Length < HeaderSize || !data.AsSpan(0, Magic.Length).SequenceEqual(Magic))
         {
             return ErrorResponse<VaultWrapper>($"Not a vault file: {vaultFile}");
         }
-        var id = new Guid(data.AsSpan(4, 16));
+        var id = new Guid(data.AsSpan(Magic.Length, 16));
         var key = await RequestKeyAsync(id);
         if (key.IsError())
         {
